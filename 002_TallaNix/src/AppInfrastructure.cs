@@ -92,6 +92,8 @@ namespace TallaNix
             get { return _mainForm; }
         }
 
+        public bool MainFormLoaded { get; set; }
+
         public TagsFormController TagsFormController
         {
             get { return _tagsFormController; }
@@ -156,6 +158,8 @@ namespace TallaNix
         public EventManager<object, object> SettingsChanged { get; private set; }
 
         public event EventHandler Reset;
+
+        public event EventHandler Close;
 
         public AppInfrastructure()
         {
@@ -300,7 +304,36 @@ namespace TallaNix
         {
             _mainForm = mainForm;
             IsEmergencyEdit = false;
+            _mainForm.FormClosing += OnMainFormClosing;
             DoLoad();
+        }
+
+        /// <summary>
+        /// Unsaved changes are saved, dropped or keep the form open, as the user answers.
+        /// </summary>
+        private void OnMainFormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
+        {
+            if (!IsModified)
+                return;
+            switch (System.Windows.Forms.MessageBox.Show("Сохранить изменения?", _mainForm.Text, System.Windows.Forms.MessageBoxButtons.YesNoCancel))
+            {
+                case System.Windows.Forms.DialogResult.Yes:
+                    Save();
+                    break;
+                case System.Windows.Forms.DialogResult.Cancel:
+                    e.Cancel = true;
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Writes conf_folders.xml to the server and tells the OIK listeners.
+        /// </summary>
+        internal void Save()
+        {
+            _model.Serialize();
+            IsModified = false;
+            SendMessageToOik();
         }
 
         private void DoLoad()
@@ -395,6 +428,13 @@ namespace TallaNix
                 handler(null, EventArgs.Empty);
         }
 
+        internal void OnClose()
+        {
+            EventHandler handler = Close;
+            if (handler != null)
+                handler(null, EventArgs.Empty);
+        }
+
         internal Controller EnsureFolderTreeController()
         {
             if (FolderTreeController == null)
@@ -402,6 +442,8 @@ namespace TallaNix
                 Controller controller = FolderTreeController = new Controller();
                 controller.CreateView();
                 controller.Initialize(_mainForm);
+                if (_commandLineArgs.IsAutoStru)
+                    ImportTagStru();
             }
             FolderTreeController.BuildIfNot();
             return FolderTreeController;

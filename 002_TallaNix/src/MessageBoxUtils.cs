@@ -6,7 +6,6 @@ using TallaNix.Data;
 using DevExpress.XtraEditors;
 using SSH.Eula.TmsClient;
 using SSH.Eula.TmsClient.Wraps;
-using SSH.Eula.Util.Freq;
 
 namespace TallaNix
 {

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using DevExpress.Data;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
-using ZalbeNo.Util.Xml;
+using SSH.Eula.Util.Xml;
 
 namespace TallaNix
 {

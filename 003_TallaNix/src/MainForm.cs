@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using TallaNix.UI.Lib;
-using TallaNix.UI.Lib.Mvc;
 using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
 using DevExpress.XtraTreeList;
@@ -10,17 +8,10 @@ using DevExpress.XtraTreeList;
 
 namespace TallaNix
 {
-  using TallaNix.DB;
-  using TallaNix.UI.Lib.Mvc;
-  using TallaNix.UI.Lib.Mvc.Filter;
-  using TallaNix.UI.Lib.Mvc.TreeProvider;
-  using TallaNix.UI.Lib.Mvc.TreeProvider.Folder;
-  using TallaNix.UI.Lib.Mvc.TreeProvider.Normal;
-  using TallaNix.UI.Lib.Mvc.TreeProvider.Step0_Folders;
   using System.Windows.Forms;
 
 
-  public class MainForm : DevExpress.XtraEditors.XtraForm
+  public partial class MainForm : DevExpress.XtraEditors.XtraForm
   {
     #region Designer
 
@@ -226,7 +217,7 @@ namespace TallaNix
 
     #region Message
 
-    QUANOVAN.Eula.Messaging.Listener _listener;
+    SSH.Eula.Messaging.Listener _listener;
 
     #endregion
 
@@ -249,7 +240,7 @@ namespace TallaNix
       UpdateTools001();
 
 
-      _listener = new QUANOVAN.Eula.Messaging.Listener (_infr.CommandLineArgs.AppInstanceKey);
+      _listener = new SSH.Eula.Messaging.Listener (_infr.CommandLineArgs.AppInstanceKey);
       _listener.RegisterChannel();
       _listener.MessageReceived += listener_MessageReceived;
 
@@ -257,7 +248,7 @@ namespace TallaNix
       _infr.MainFormLoaded = true;
     }
 
-    void listener_MessageReceived(object sender, QUANOVAN.Eula.Messaging.MessageEventArgs e)
+    void listener_MessageReceived(object sender, SSH.Eula.Messaging.MessageEventArgs e)
     {
       switch (e.Param)
       {
@@ -275,7 +266,7 @@ namespace TallaNix
     {
       this.Activate();
 
-      QUANOVAN.Eula.Util.Win32.WinApi.SetForegroundWindow(Handle);
+      SSH.Eula.Util.Win32.WinApi.SetForegroundWindow(Handle);
 
       // Activation alone leaves a minimized window minimized, so restore it here.
       if (WindowState == System.Windows.Forms.FormWindowState.Minimized)

@@ -2,25 +2,16 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using TallaNix.Common;
-using TallaNix.Data.Conf;
-using TallaNix.MetaData.Collections;
-using TallaNix.MetaData.Values;
 using SSH.Eula.TmsClient;
 using SSH.Eula.TmsClient.HiLevel;
 using SSH.Eula.TmsClient.Wraps;
 using System.IO;
 using System.Xml;
-using SSH.Eula.TmsClient.Db;
-using SSH.Eula.TmsClient.MetaData;
 using SSH.Eula.TmsClient.Misc;
-using SSH.Eula.TmsClient.Obj;
 using SSH.Eula.Util;
-using SSH.Eula.Util.Asyn;
-using SSH.Eula.Util.Collections;
-using SSH.Eula.Util.Text;
 using SSH.Eula.Util.Xml;
 using TallaNix.MetaData;
+using TagType = TallaNix.MetaData.TagType;
 
 namespace TallaNix.Data
 {

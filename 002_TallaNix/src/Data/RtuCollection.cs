@@ -3,7 +3,6 @@ using ConfManagerResources;
 using DevExpress.XtraTreeList.Nodes;
 using SSH.Eula.Util;
 using SSH.Eula.TmsClient.HiLevel;
-using SSH.Eula.Util.Constants;
 
 namespace TallaNix.Data
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using TallaNix.MetaData;
+using TagType = TallaNix.MetaData.TagType;
 using SSH.Eula.TmsClient;
 using SSH.Eula.TmsClient.HiLevel;
 using SSH.Eula.Util.Xml;

@@ -1,5 +1,6 @@
 using SSH.Eula.TmsClient.HiLevel;
 using TallaNix.MetaData;
+using TagType = TallaNix.MetaData.TagType;
 
 namespace TallaNix.Data
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using TallaNix.Data.Settings;
 using DevExpress.XtraEditors;
 
 namespace TallaNix.Forms

@@ -70,7 +70,7 @@ namespace TallaNix.Forms
         /// </summary>
         private void okButton_Click(object sender, EventArgs e)
         {
-            _model.UserType                         = userTypeComboBoxEdit.SelectedIndex == 1 ? UserType.Support : UserType.User;
+            _model.UserType                         = userTypeComboBoxEdit.SelectedIndex == 1 ? UserType.Support : UserType.Consumer;
 
             _model.MainGridSettings.UpdateTimeVisibility = updateTimeVisibilityCheckEdit.Checked;
             _model.MainGridSettings.ChangeTimeVisibility = changeTimeVisibilityCheckEdit.Checked;

@@ -14,8 +14,6 @@ using DevExpress.XtraGrid.Menu;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraGrid.Views.Grid.ViewInfo;
-using TmsClient.Common;
-using TmsServerLib.Common;
 using GridViewMenu = DevExpress.XtraGrid.Menu.GridViewMenu;
 
 namespace TallaNix.UI.Folders.FolderView

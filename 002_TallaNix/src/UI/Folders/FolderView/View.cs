@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
-using DevExpress.XtraEditors.DXErrorProvider;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid.ViewInfo;
@@ -38,6 +37,8 @@ namespace TallaNix.UI.Folders.FolderView
     private BarDockControl barDockControlLeft;
     private BarDockControl barDockControlRight;
     private BarLargeButtonItem addBarLargeButtonItem;
+    private BarLargeButtonItem saveBarLargeButtonItem;
+    private BarLargeButtonItem reloadBarLargeButtonItem;
     private StandaloneBarDockControl standaloneBarDockControl1;
     private System.ComponentModel.IContainer components = null;
 
@@ -167,6 +168,16 @@ namespace TallaNix.UI.Folders.FolderView
       AppInfrastructure.Instance.TagsFormController.ShowForm();
     }
 
+    private void saveBarLargeButtonItem_ItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e)
+    {
+      AppInfrastructure.Instance.Save();
+    }
+
+    private void reloadBarLargeButtonItem_ItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e)
+    {
+      AppInfrastructure.Instance.Reload(true);
+    }
+
     protected override void Dispose(bool disposing)
     {
       if (disposing && components != null)
@@ -191,6 +202,8 @@ namespace TallaNix.UI.Folders.FolderView
       this.barManager1 = new BarManager(this.components);
       this.bar2 = new Bar();
       this.addBarLargeButtonItem = new BarLargeButtonItem();
+      this.saveBarLargeButtonItem = new BarLargeButtonItem();
+      this.reloadBarLargeButtonItem = new BarLargeButtonItem();
       this.standaloneBarDockControl1 = new StandaloneBarDockControl();
       this.barDockControlTop = new BarDockControl();
       this.barDockControlBottom = new BarDockControl();
@@ -274,9 +287,11 @@ namespace TallaNix.UI.Folders.FolderView
       this.barManager1.Form = this;
       this.barManager1.Images = this.imageCollectionView16;
       this.barManager1.Items.AddRange(new BarItem[] {
-            this.addBarLargeButtonItem});
+            this.addBarLargeButtonItem,
+            this.saveBarLargeButtonItem,
+            this.reloadBarLargeButtonItem});
       this.barManager1.LargeImages = this.imageCollectionView24;
-      this.barManager1.MaxItemId = 2;
+      this.barManager1.MaxItemId = 4;
       // 
       // bar2
       // 
@@ -287,7 +302,9 @@ namespace TallaNix.UI.Folders.FolderView
       this.bar2.DockStyle = BarDockStyle.Standalone;
       this.bar2.FloatLocation = new Point(367, 163);
       this.bar2.LinksPersistInfo.AddRange(new LinkPersistInfo[] {
-            new LinkPersistInfo(this.addBarLargeButtonItem)});
+            new LinkPersistInfo(this.addBarLargeButtonItem),
+            new LinkPersistInfo(this.saveBarLargeButtonItem),
+            new LinkPersistInfo(this.reloadBarLargeButtonItem)});
       this.bar2.OptionsBar.AllowQuickCustomization = false;
       this.bar2.OptionsBar.MultiLine = true;
       this.bar2.OptionsBar.UseWholeRow = true;
@@ -303,6 +320,26 @@ namespace TallaNix.UI.Folders.FolderView
       this.addBarLargeButtonItem.Name = "addBarLargeButtonItem";
       this.addBarLargeButtonItem.ShowCaptionOnBar = false;
       this.addBarLargeButtonItem.ItemClick += new ItemClickEventHandler(this.addBarLargeButtonItem_ItemClick);
+      // 
+      // saveBarLargeButtonItem
+      // 
+      this.saveBarLargeButtonItem.Caption = "Сохранить";
+      this.saveBarLargeButtonItem.Hint = "Сохранить папки на сервере";
+      this.saveBarLargeButtonItem.Id = 2;
+      this.saveBarLargeButtonItem.LargeImageIndex = 0;
+      this.saveBarLargeButtonItem.Name = "saveBarLargeButtonItem";
+      this.saveBarLargeButtonItem.ShowCaptionOnBar = false;
+      this.saveBarLargeButtonItem.ItemClick += new ItemClickEventHandler(this.saveBarLargeButtonItem_ItemClick);
+      // 
+      // reloadBarLargeButtonItem
+      // 
+      this.reloadBarLargeButtonItem.Caption = "Обновить";
+      this.reloadBarLargeButtonItem.Hint = "Перечитать папки с сервера";
+      this.reloadBarLargeButtonItem.Id = 3;
+      this.reloadBarLargeButtonItem.LargeImageIndex = 1;
+      this.reloadBarLargeButtonItem.Name = "reloadBarLargeButtonItem";
+      this.reloadBarLargeButtonItem.ShowCaptionOnBar = false;
+      this.reloadBarLargeButtonItem.ItemClick += new ItemClickEventHandler(this.reloadBarLargeButtonItem_ItemClick);
       // 
       // standaloneBarDockControl1
       // 

@@ -6,7 +6,6 @@ using DevExpress.XtraTreeList;
 using DevExpress.XtraTreeList.Nodes;
 using DevExpress.XtraTreeList.Menu;
 
-using ConfigurationManager;
 
 using TallaNix.Data;
 using TallaNix.UI.Sevices;

@@ -29,7 +29,7 @@ namespace TallaNix.UI.Folders.Tree
     public TreeListNodeEx AddNode(UiNode parentNodeProxy, UiNode nodeProxy, int nodeIndex = -1)
     {
       // With no parent proxy, the node is added at the root.
-      TreeListNodeEx parentNode = parentNodeProxy != null ? parentNodeProxy.GetNativeNode() : null;
+      TreeListNodeEx parentNode = parentNodeProxy != null ? parentNodeProxy.NativeNode : null;
 
       // The column order here, title then alias, must match the indices used by
       // TreeListNodeEx.Title and Alias.

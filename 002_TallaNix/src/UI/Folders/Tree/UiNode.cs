@@ -3,12 +3,10 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
 using TallaNix.Data;
 using DevExpress.Utils.Menu;
-using DevExpress.Utils.UI.Grouping;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Menu;
 using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 using DevExpress.XtraTreeList.Menu;
-using TmsClient.Common;
 using GridViewMenu = DevExpress.XtraGrid.Menu.GridViewMenu;
 
 namespace TallaNix.UI.Folders.Tree

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 
 using TallaNix.Data;
 using TallaNix.MetaData;
-using TallaNix.UI.Misc;
 using TallaNix.UI.Folders.FolderView;
 
 using DevExpress.XtraGrid.Columns;
@@ -17,7 +16,6 @@ using DevExpress.XtraGrid.Menu;
 
 using SSH.Eula.Util;
 using SSH.Eula.TmsClient.Misc;
-using SSH.Eula.TmsClient.HiLevel;
 using SSH.Eula.TmsClient.Wraps;
 
 namespace TallaNix.UI.Folders.FolderView {

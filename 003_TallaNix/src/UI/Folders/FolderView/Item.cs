@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using TallaNix.Data;
 using TallaNix.UI.Sevices;
 using TallaNix.MetaData;
-using TallaNix.AppExtension;
 using SSH.Eula.TmsClient.HiLevel;
 
 namespace TallaNix.UI.Folders.FolderView
