@@ -487,6 +487,7 @@ namespace TallaNix
                     }
                 }
             }
+            folderTree.TryMoveFolder(rootFolder, 0);
             FolderTreeController.AddBranch(null, rootFolder, 0);
             IsModified = true;
         }

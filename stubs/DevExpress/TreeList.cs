@@ -364,9 +364,20 @@ namespace DevExpress.XtraTreeList
             return node.Native.Index;
         }
 
+        /// <summary>
+        /// When the focused node goes with it, the focus moves to the next sibling, else the
+        /// previous one, else the parent.
+        /// </summary>
         public void DeleteNode(TreeListNode node)
         {
-            node.Native.Remove();
+            var native = node.Native;
+            var focusLost = false;
+            for (var n = _tree.SelectedNode; n != null; n = n.Parent)
+                focusLost |= n == native;
+            var next = native.NextNode ?? native.PrevNode ?? native.Parent;
+            native.Remove();
+            if (focusLost)
+                _tree.SelectedNode = next;
         }
 
         public void ClearNodes()

@@ -608,7 +608,7 @@ namespace SSH.Eula.TmsClient.Misc
             if (grabbers.Count > 0)
                 return false;
             if (!grabs.Any(grab => grab[0] == target && grab[1] == client))
-                File.AppendAllText(file, target + "\t" + client + "\n", Encoding.UTF8);
+                File.AppendAllText(file, target + "\t" + client + "\n");
             return true;
         }
 
@@ -618,7 +618,7 @@ namespace SSH.Eula.TmsClient.Misc
             if (file == null || !File.Exists(file))
                 return;
             var kept = ReadGrabs(file).Where(grab => grab[0] != target || grab[1] != client).Select(grab => grab[0] + "\t" + grab[1] + "\n");
-            File.WriteAllText(file, string.Concat(kept), Encoding.UTF8);
+            File.WriteAllText(file, string.Concat(kept));
         }
 
         private static string GetGrabsFile(string serverName)

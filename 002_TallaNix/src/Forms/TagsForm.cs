@@ -15,6 +15,7 @@ namespace TallaNix.Forms
   {
     private TagsFormController _controller;
     private Point? _dragStart;
+    private int[] _dragRows;
     private DevExpress.XtraEditors.PanelControl findPanel;
     internal DevExpress.XtraEditors.TextEdit nameTextEdit;
     private DevExpress.XtraEditors.SimpleButton findButton;
@@ -54,9 +55,16 @@ namespace TallaNix.Forms
       _controller.FindTags(nameTextEdit.Text);
     }
 
+    /// <summary>
+    /// A press on a row of the selection drags the whole selection, though the press itself
+    /// selects that row alone.
+    /// </summary>
     private void gridControl_MouseDown(object sender, MouseEventArgs e)
     {
       _dragStart = e.Button == MouseButtons.Left ? e.Location : (Point?)null;
+      _dragRows = gridView1.GetSelectedRows();
+      if (!_dragRows.Contains(gridView1.CalcHitInfo(e.Location).RowHandle))
+        _dragRows = null;
     }
 
     private void gridControl_MouseMove(object sender, MouseEventArgs e)
@@ -67,7 +75,7 @@ namespace TallaNix.Forms
       if (Math.Abs(e.X - _dragStart.Value.X) < dragSize.Width && Math.Abs(e.Y - _dragStart.Value.Y) < dragSize.Height)
         return;
       _dragStart = null;
-      var tags = gridView1.GetSelectedRows().Select(rowHandle => gridView1.GetRow(rowHandle)).OfType<Tag>().ToArray();
+      var tags = (_dragRows ?? gridView1.GetSelectedRows()).Select(rowHandle => gridView1.GetRow(rowHandle)).OfType<Tag>().ToArray();
       if (tags.Length > 0)
         gridControl.DoDragDrop(new ExchangeContext { Items = tags }, DragDropEffects.Link);
     }
