@@ -74,7 +74,7 @@ namespace TallaNix
                 return -1;
 
             if ((lastIndex - firstIndex) < 2) 
-                return lastIndex;
+                return lastPointNum > keyMax ? -1 : lastIndex;
 
             var midleIndex = firstIndex + Convert.ToInt32((lastIndex - firstIndex) / 2F);
             var midlePointNum = sortedKeys[midleIndex];
