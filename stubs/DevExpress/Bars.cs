@@ -22,12 +22,6 @@ namespace DevExpress.XtraBars
 
     public class ItemClickEventArgs : EventArgs
     {
-        public ItemClickEventArgs(BarItem item)
-        {
-            Item = item;
-        }
-
-        public BarItem Item { get; private set; }
     }
 
     public delegate void ItemClickEventHandler(object sender, ItemClickEventArgs e);
@@ -45,7 +39,7 @@ namespace DevExpress.XtraBars
         {
             var handler = ItemClick;
             if (handler != null)
-                handler(this, new ItemClickEventArgs(this));
+                handler(this, new ItemClickEventArgs());
         }
     }
 

@@ -15,8 +15,7 @@ namespace DevExpress.XtraEditors.Controls
     public enum BorderStyles
     {
         Default,
-        NoBorder,
-        Simple
+        NoBorder
     }
 
     public enum ButtonPredefines
@@ -24,14 +23,14 @@ namespace DevExpress.XtraEditors.Controls
         Combo
     }
 
+    /// <summary>
+    /// The combo button is the one a ComboBox always shows.
+    /// </summary>
     public class EditorButton
     {
         public EditorButton(ButtonPredefines kind)
         {
-            Kind = kind;
         }
-
-        public ButtonPredefines Kind { get; private set; }
     }
 
     public class RadioGroupItem
@@ -212,7 +211,6 @@ namespace DevExpress.XtraEditors
 {
     public enum ImageLocation
     {
-        Default,
         MiddleLeft,
         MiddleCenter
     }

@@ -177,11 +177,6 @@ namespace DevExpress.XtraGrid.Columns
             get { return _column; }
         }
 
-        public string FieldName
-        {
-            get { return _column.DataPropertyName; }
-        }
-
         public string Name
         {
             get { return _column.Name; }
@@ -229,7 +224,7 @@ namespace DevExpress.XtraGrid.Columns
         public UnboundColumnType UnboundType { get; set; }
     }
 
-    public class GridColumnCollection : IEnumerable<GridColumn>
+    public class GridColumnCollection
     {
         private readonly GridView _view;
         private readonly List<GridColumn> _columns = new List<GridColumn>();
@@ -256,16 +251,6 @@ namespace DevExpress.XtraGrid.Columns
         internal GridColumn Find(int index)
         {
             return _columns.FirstOrDefault(c => c.Native.Index == index);
-        }
-
-        public IEnumerator<GridColumn> GetEnumerator()
-        {
-            return _columns.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 }
@@ -350,24 +335,20 @@ namespace DevExpress.XtraGrid.Views.Grid
 
     public enum GridMenuType
     {
-        User,
-        Column,
-        Row
+        Column
     }
 
     public class PopupMenuShowingEventArgs : EventArgs
     {
-        internal PopupMenuShowingEventArgs(GridMenuType menuType, GridViewMenu menu, GridHitInfo hitInfo)
+        internal PopupMenuShowingEventArgs(GridMenuType menuType, GridViewMenu menu)
         {
             MenuType = menuType;
             Menu = menu;
-            HitInfo = hitInfo;
             Allow = true;
         }
 
         public GridMenuType MenuType { get; private set; }
         public GridViewMenu Menu { get; private set; }
-        public GridHitInfo HitInfo { get; private set; }
         public bool Allow { get; set; }
     }
 
@@ -474,7 +455,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 
     public class GridView : BaseView
     {
-        public const int InvalidRowHandle = int.MinValue;
+        private const int InvalidRowHandle = int.MinValue;
 
         public GridView()
         {
@@ -519,7 +500,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         {
             var menu = new GridViewColumnMenu(this);
             menu.Init(hitInfo);
-            var args = new PopupMenuShowingEventArgs(GridMenuType.Column, menu, hitInfo);
+            var args = new PopupMenuShowingEventArgs(GridMenuType.Column, menu);
             var handler = PopupMenuShowing;
             if (handler != null)
                 handler(this, args);

@@ -85,18 +85,16 @@ namespace DevExpress.XtraTreeList.Columns
 namespace DevExpress.XtraTreeList.Nodes
 {
     /// <summary>
-    /// The nodes of one parent, or of the root when it has none.
+    /// The owner of the nodes of a tree.
     /// </summary>
     public class TreeListNodes
     {
-        internal TreeListNodes(TreeList treeList, TreeListNode parentNode)
+        internal TreeListNodes(TreeList treeList)
         {
             TreeList = treeList;
-            ParentNode = parentNode;
         }
 
-        public TreeList TreeList { get; private set; }
-        public TreeListNode ParentNode { get; private set; }
+        internal TreeList TreeList { get; private set; }
     }
 
     /// <summary>
@@ -108,12 +106,10 @@ namespace DevExpress.XtraTreeList.Nodes
 
         public TreeListNode(int id, TreeListNodes owner)
         {
-            Id = id;
             TreeList = owner.TreeList;
             Native = new TreeNode { Tag = this };
         }
 
-        public int Id { get; private set; }
         public TreeList TreeList { get; private set; }
         public object Tag { get; set; }
 
@@ -188,28 +184,21 @@ namespace DevExpress.XtraTreeList
 
     public class BeforeFocusNodeEventArgs : NodeEventArgs
     {
-        public BeforeFocusNodeEventArgs(TreeListNode oldNode, TreeListNode node) : base(node)
+        public BeforeFocusNodeEventArgs(TreeListNode node) : base(node)
         {
-            OldNode = oldNode;
-            CanFocus = true;
         }
-
-        public TreeListNode OldNode { get; private set; }
-        public bool CanFocus { get; set; }
     }
 
     public delegate void BeforeFocusNodeEventHandler(object sender, BeforeFocusNodeEventArgs e);
 
     public class CustomDrawNodeCellEventArgs : NodeEventArgs
     {
-        internal CustomDrawNodeCellEventArgs(TreeListNode node, TreeListColumn column, Rectangle bounds, GraphicsCache cache) : base(node)
+        internal CustomDrawNodeCellEventArgs(TreeListNode node, Rectangle bounds, GraphicsCache cache) : base(node)
         {
-            Column = column;
             Bounds = bounds;
             Cache = cache;
         }
 
-        public TreeListColumn Column { get; private set; }
         public Rectangle Bounds { get; private set; }
         public GraphicsCache Cache { get; private set; }
     }
@@ -283,12 +272,12 @@ namespace DevExpress.XtraTreeList
     {
         private readonly TreeView _tree;
         private readonly Panel _header;
-        private readonly TreeListNodes _rootNodes;
+        private readonly TreeListNodes _nodes;
         private int _lastNodeId;
 
         public TreeList()
         {
-            _rootNodes = new TreeListNodes(this, null);
+            _nodes = new TreeListNodes(this);
             OptionsBehavior = new TreeListOptionsBehavior();
             OptionsSelection = new TreeListOptionsSelection();
             Columns = new TreeListColumnCollection(this);
@@ -308,7 +297,7 @@ namespace DevExpress.XtraTreeList
             Controls.Add(_header);
             OptionsView = new TreeListOptionsView(this);
             _tree.DrawNode += (s, e) => DrawNode(e);
-            _tree.BeforeSelect += (s, e) => OnBeforeFocusNode(e);
+            _tree.BeforeSelect += (s, e) => RaiseBeforeFocusNode((TreeListNode)e.Node.Tag);
             _tree.AfterSelect += (s, e) => RaiseNodeEvent(AfterFocusNode, (TreeListNode)e.Node.Tag);
             _tree.MouseDown += (s, e) => OnMouseDown(new MouseEventArgs(e.Button, e.Clicks, e.X + _tree.Left, e.Y + _tree.Top, e.Delta));
             _tree.Resize += (s, e) => _tree.Invalidate();
@@ -346,7 +335,7 @@ namespace DevExpress.XtraTreeList
 
         public TreeListNode AppendNode(object[] nodeData, TreeListNode parentNode)
         {
-            var node = CreateNode(++_lastNodeId, parentNode == null ? _rootNodes : new TreeListNodes(this, parentNode), null);
+            var node = CreateNode(++_lastNodeId, _nodes, null);
             node.SetValues(nodeData);
             (parentNode == null ? _tree.Nodes : parentNode.Native.Nodes).Add(node.Native);
             return node;
@@ -431,14 +420,11 @@ namespace DevExpress.XtraTreeList
             return node.Parent == null ? _tree.Nodes : node.Parent.Nodes;
         }
 
-        private void OnBeforeFocusNode(TreeViewCancelEventArgs e)
+        private void RaiseBeforeFocusNode(TreeListNode node)
         {
             var handler = BeforeFocusNode;
-            if (handler == null)
-                return;
-            var args = new BeforeFocusNodeEventArgs(FocusedNode, e.Node == null ? null : (TreeListNode)e.Node.Tag);
-            handler(this, args);
-            e.Cancel = !args.CanFocus;
+            if (handler != null)
+                handler(this, new BeforeFocusNodeEventArgs(node));
         }
 
         private void RaiseNodeEvent(NodeEventHandler handler, TreeListNode node)
@@ -500,7 +486,7 @@ namespace DevExpress.XtraTreeList
                 var bounds = new Rectangle(cell.Item2, row.Y, cell.Item3, row.Height);
                 var cellHandler = CustomDrawNodeCell;
                 if (cellHandler != null)
-                    cellHandler(this, new CustomDrawNodeCellEventArgs(node, cell.Item1, bounds, cache));
+                    cellHandler(this, new CustomDrawNodeCellEventArgs(node, bounds, cache));
                 var text = Convert.ToString(node.GetValue(Columns.IndexOf(cell.Item1)));
                 TextRenderer.DrawText(e.Graphics, text, _tree.Font, bounds, selected ? SystemColors.HighlightText : SystemColors.WindowText,
                     TextFormatFlags.VerticalCenter | TextFormatFlags.Left | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix);

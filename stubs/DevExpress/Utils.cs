@@ -19,8 +19,7 @@ namespace DevExpress.Data
         Decimal,
         DateTime,
         String,
-        Boolean,
-        Object
+        Boolean
     }
 }
 
@@ -53,15 +52,12 @@ namespace DevExpress.Utils
     public enum DefaultBoolean
     {
         True,
-        False,
-        Default
+        False
     }
 
     public enum EditorShowMode
     {
         Default,
-        MouseDown,
-        MouseUp,
         Click
     }
 
@@ -129,7 +125,7 @@ namespace DevExpress.Utils
     /// <summary>
     /// The images of a collection with their key names, kept by position.
     /// </summary>
-    public class Images : IEnumerable<Image>
+    public class Images
     {
         private readonly List<Image> _images = new List<Image>();
         private readonly List<string> _keys = new List<string>();
@@ -164,16 +160,6 @@ namespace DevExpress.Utils
         {
             _images.Add(image);
             _keys.Add("");
-        }
-
-        public IEnumerator<Image> GetEnumerator()
-        {
-            return _images.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
@@ -294,16 +280,16 @@ namespace DevExpress.Utils.Drawing
 {
     public class GraphicsCache
     {
+        private readonly Graphics _graphics;
+
         internal GraphicsCache(Graphics graphics)
         {
-            Graphics = graphics;
+            _graphics = graphics;
         }
-
-        public Graphics Graphics { get; private set; }
 
         public void FillRectangle(Brush brush, Rectangle rectangle)
         {
-            Graphics.FillRectangle(brush, rectangle);
+            _graphics.FillRectangle(brush, rectangle);
         }
     }
 }
@@ -312,15 +298,6 @@ namespace DevExpress.Utils.Menu
 {
     public class DXMenuItem
     {
-        public DXMenuItem()
-        {
-        }
-
-        public DXMenuItem(string caption)
-        {
-            Caption = caption;
-        }
-
         public string Caption { get; set; }
         public Image Image { get; set; }
         public object Tag { get; set; }
