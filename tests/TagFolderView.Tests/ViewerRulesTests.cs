@@ -11,6 +11,23 @@ namespace TallaNix.Viewer.Tests
     public class ViewerRulesTests
     {
         [Fact]
+        public void Command_lines_name_this_machine_for_a_dot_or_a_bare_tms_and_keep_the_second_server()
+        {
+            var dot = CommandLineArgs.Prepare(new[] { @".\tms1" });
+            var bare = CommandLineArgs.Prepare(new[] { "tms1" });
+            Assert.Equal(Environment.MachineName + @"\tms1", dot.ConnectionString);
+            Assert.Equal(dot.ConnectionString, bare.ConnectionString);
+            Assert.False(bare.IsAutoStru);
+
+            var full = CommandLineArgs.Prepare(new[] { "/STRU", @" srv\tms{srv2\tms} ", "ignored" });
+            Assert.Equal(@"srv\tms{srv2\tms}", full.ConnectionString);
+            Assert.Equal("srv", full.Server);
+            Assert.Equal("tms", full.TmServer);
+            Assert.True(full.IsAutoStru);
+            Assert.Equal("TagFolderViewSRVTMS", full.AppInstanceKey);
+        }
+
+        [Fact]
         public void Tag_ids_pack_channel_rtu_and_point_and_refuse_out_of_range_parts()
         {
             int channel, rtu, point;
