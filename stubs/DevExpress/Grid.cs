@@ -25,6 +25,7 @@ namespace DevExpress.XtraGrid
     public class GridControl : DataGridView
     {
         private BaseView _mainView;
+        private object _editedRow;
 
         public GridControl()
         {
@@ -52,6 +53,34 @@ namespace DevExpress.XtraGrid
         }
 
         public List<BaseView> ViewCollection { get; private set; }
+
+        protected override void OnCellBeginEdit(DataGridViewCellCancelEventArgs e)
+        {
+            _editedRow = Rows[e.RowIndex].DataBoundItem;
+            base.OnCellBeginEdit(e);
+        }
+
+        /// <summary>
+        /// An open edit whose row no longer holds the object it began on (the list was replaced)
+        /// is dropped rather than written into the new object.
+        /// </summary>
+        protected override bool SetCurrentCellAddressCore(int columnIndex, int rowIndex, bool setAnchorCellAddress, bool validateCurrentCell, bool throughMouseClick)
+        {
+            if (IsCurrentCellInEditMode && CurrentCell.OwningRow.DataBoundItem != _editedRow)
+                CancelEdit();
+            return base.SetCurrentCellAddressCore(columnIndex, rowIndex, setAnchorCellAddress, validateCurrentCell, throughMouseClick);
+        }
+
+        /// <summary>
+        /// A right press goes to the MainView alone, so the selection is left to its handlers.
+        /// </summary>
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Right && _mainView != null)
+                _mainView.OnMouseDown(e);
+            else
+                base.OnMouseDown(e);
+        }
     }
 }
 
@@ -102,7 +131,7 @@ namespace DevExpress.XtraGrid.Views.Base
 
         protected abstract void Attach(GridControl grid);
 
-        protected void OnMouseDown(MouseEventArgs e)
+        protected internal virtual void OnMouseDown(MouseEventArgs e)
         {
             var handler = MouseDown;
             if (handler != null)
@@ -481,19 +510,21 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         protected override void Attach(GridControl grid)
         {
-            grid.MouseDown += (s, e) =>
-            {
-                OnMouseDown(e);
-                var hitInfo = CalcHitInfo(e.Location);
-                if (e.Button == MouseButtons.Right && hitInfo.InColumnHeader)
-                    ShowColumnMenu(hitInfo);
-            };
+            grid.MouseDown += (s, e) => OnMouseDown(e);
             grid.CellValueChanged += (s, e) =>
             {
                 var handler = RowUpdated;
                 if (e.RowIndex >= 0 && handler != null)
                     handler(this, new RowObjectEventArgs(e.RowIndex, GetRow(e.RowIndex)));
             };
+        }
+
+        protected internal override void OnMouseDown(MouseEventArgs e)
+        {
+            base.OnMouseDown(e);
+            var hitInfo = CalcHitInfo(e.Location);
+            if (e.Button == MouseButtons.Right && hitInfo.InColumnHeader)
+                ShowColumnMenu(hitInfo);
         }
 
         private void ShowColumnMenu(GridHitInfo hitInfo)

@@ -371,6 +371,7 @@ namespace DevExpress.XtraTreeList
 
         public void ClearNodes()
         {
+            _tree.SelectedNode = null;
             _tree.Nodes.Clear();
         }
 
@@ -503,12 +504,13 @@ namespace DevExpress.XtraTreeList
                 if (n == dragged)
                     return;
             }
+            var bounds = target == null ? Rectangle.Empty : target.Bounds;
             dragged.Remove();
             if (target == null)
                 _tree.Nodes.Add(dragged);
-            else if (point.Y < target.Bounds.Top + target.Bounds.Height / 4)
+            else if (point.Y < bounds.Top + bounds.Height / 4)
                 Siblings(target).Insert(target.Index, dragged);
-            else if (point.Y >= target.Bounds.Bottom - target.Bounds.Height / 4)
+            else if (point.Y >= bounds.Bottom - bounds.Height / 4)
                 Siblings(target).Insert(target.Index + 1, dragged);
             else
                 target.Nodes.Add(dragged);

@@ -90,6 +90,15 @@ namespace TallaNix.Tests
             });
         }
 
+        /// <summary>
+        /// The context menu that is open, found in Mono's list of tool strips.
+        /// </summary>
+        public static ContextMenuStrip OpenMenu()
+        {
+            var strips = (System.Collections.Generic.List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            return strips.Select(r => r.Target).OfType<ContextMenuStrip>().Last(s => s.Visible);
+        }
+
         public static T Get<T>(object target, string name)
         {
             for (var type = target.GetType(); type != null; type = type.BaseType)

@@ -26,13 +26,18 @@ namespace TallaNix.Editor.Tests
             return menu.Items.Single(i => i.Caption == caption);
         }
 
-        private static DevExpress.XtraGrid.Menu.GridViewMenu RowMenu(EditorApp app, int rowHandle, string column)
+        /// <summary>
+        /// Presses the right button on a cell of the folder grid and clicks the item of the menu
+        /// that opens.
+        /// </summary>
+        private static void RowMenuClick(EditorApp app, int rowHandle, string column, string caption)
         {
             var grid = app.Folders.View.gridControl;
             var bounds = grid.GetCellDisplayRectangle(grid.Columns[column].Index, rowHandle, false);
-            var hitInfo = app.Folders.View.gridView1.CalcHitInfo(new System.Drawing.Point(bounds.X + 5, bounds.Y + 5));
-            return (DevExpress.XtraGrid.Menu.GridViewMenu)Ui.Call(app.Folders, "CreateMenu", hitInfo, app.Folders.View.gridView1.GetRow(rowHandle),
-                app.Folders.View.gridView1.SelectedRowsCount);
+            Ui.Call(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, bounds.X + 5, bounds.Y + 5, 0));
+            var menu = Ui.OpenMenu();
+            menu.Items.Cast<ToolStripItem>().Single(i => i.Text == caption).PerformClick();
+            menu.Close();
         }
 
         private static string[] Aliases(Folder folder)
@@ -164,6 +169,8 @@ namespace TallaNix.Editor.Tests
                 Assert.Null(u10.Children.FirstOrDefault());
 
                 target = Ui.Prop<TreeNode>(u10.UiNode.NativeNode, "Native");
+                Ui.Call(treeList, "DropNode", native, new System.Drawing.Point(target.Bounds.X + 5, target.Bounds.Y + target.Bounds.Height / 2));
+                Assert.Same(added, Assert.Single(u10.Children));
                 Ui.Call(treeList, "DropNode", native, new System.Drawing.Point(target.Bounds.X + 5, target.Bounds.Y + target.Bounds.Height - 1));
                 Assert.Equal(new[] { "Подстанции", "Напряжения 10 кВ", "Новая" }, tree.TopFolders.Select(f => f.Title));
 
@@ -180,26 +187,24 @@ namespace TallaNix.Editor.Tests
             {
                 var north = app.Infr.Model.FolderTree.Find(2);
                 app.Tree.Seek(north);
-                var menu = RowMenu(app, 1, "Alias");
-                Ui.Call(menu, "OnMenuItemClick", menu.Items.Single(i => i.Caption == "Продублировать значение до конца списка"), EventArgs.Empty);
+                RowMenuClick(app, 1, "Alias", "Продублировать значение до конца списка");
                 Assert.Equal(new[] { "Q1", "Q2", "Q2", "Q2", "Q2", "Q2" }, Aliases(north));
 
                 var view = app.Folders.View.gridView1;
                 view.ClearSelection();
                 view.SelectRow(0);
                 view.SelectRow(2);
-                menu = RowMenu(app, 0, "Alias");
-                Ui.Call(menu, "OnMenuItemClick", menu.Items.Single(i => i.Caption == "Продублировать значение в выделенном множестве"), EventArgs.Empty);
+                RowMenuClick(app, 0, "Alias", "Продублировать значение в выделенном множестве");
                 Assert.Equal(new[] { "Q1", "Q2", "Q1", "Q2", "Q2", "Q2" }, Aliases(north));
                 view.SelectRow(0);
                 view.SelectRow(2);
-                Click(RowMenu(app, 0, "Alias").Items.Single(i => i.Caption == "Удалить выделенные строки"));
+                RowMenuClick(app, 2, "Alias", "Удалить выделенные строки");
                 Assert.Equal(new[] { "Q2", "Q2", "Q2", "Q2" }, Aliases(north));
 
                 view.ClearSelection();
-                Click(RowMenu(app, 0, "ObjectName").Items.Single(i => i.Caption == "Удалить строку"));
+                RowMenuClick(app, 0, "ObjectName", "Удалить строку");
                 Assert.Equal(3, north.Items.Count);
-                Click(RowMenu(app, 1, "ObjectName").Items.Single(i => i.Caption == "Удалить строки до конца списка"));
+                RowMenuClick(app, 1, "ObjectName", "Удалить строки до конца списка");
                 Assert.Equal("Напряжение шин 110 кВ", Assert.Single(north.Items).ObjectName);
                 Assert.True(app.Infr.IsModified);
             }
@@ -284,6 +289,13 @@ namespace TallaNix.Editor.Tests
                 var file = TestServer.FoldersFile(app.Root);
                 File.WriteAllText(file, File.ReadAllText(file).Replace("Напряжения 10 кВ", "С сервера"));
                 File.SetLastWriteTime(file, DateTime.Now.AddMinutes(5));
+                app.Tree.Seek(app.Infr.Model.FolderTree.Find(2));
+                var grid = app.Folders.View.gridControl;
+                grid.CurrentCell = grid.Rows[1].Cells[grid.Columns["Alias"].Index];
+                grid.BeginEdit(true);
+                grid.EditingControl.Text = "LOCALEDIT";
+                app.Tree.Seek(app.Infr.Model.FolderTree.Find(3));
+                Assert.Equal(new[] { "Q35", "T_TR", "Wq", "Q35_OLD" }, Aliases(app.Infr.Model.FolderTree.Find(3)));
                 Ui.Call(app.Folders.View, "reloadBarLargeButtonItem_ItemClick", null, null);
                 var content = Ui.Get<Control>(app.Form, "contentPanel");
                 Assert.IsType<LabelControl>(content.Controls[0]);
@@ -291,6 +303,7 @@ namespace TallaNix.Editor.Tests
                 Assert.Equal("С сервера", app.Infr.Model.FolderTree.Find(4).Title);
                 Assert.Same(Ui.Get<Control>(app.Form, "layoutPanel"), content.Controls[0]);
                 Assert.Equal("С сервера", app.Infr.Model.FolderTree.Find(4).UiNode.NativeNode.Title);
+                Assert.Same(app.Infr.Model.FolderTree.Find(1).Items, app.Folders.View.itemsBindingSource.DataSource);
             }
         }
 
