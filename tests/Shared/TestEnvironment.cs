@@ -91,6 +91,14 @@ namespace TallaNix.Tests
         }
 
         /// <summary>
+        /// Runs Program.Main of the program that holds the given type with the given command line.
+        /// </summary>
+        public static void RunMain(Type programType, params string[] args)
+        {
+            programType.Assembly.GetType("TallaNix.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { args });
+        }
+
+        /// <summary>
         /// The context menu that is open, found in Mono's list of tool strips.
         /// </summary>
         public static ContextMenuStrip OpenMenu()

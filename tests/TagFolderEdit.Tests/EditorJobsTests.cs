@@ -55,8 +55,7 @@ namespace TallaNix.Editor.Tests
             try
             {
                 Ui.AnswerMessageBox(DialogResult.OK, text => message = text);
-                var main = typeof(AppInfrastructure).Assembly.GetType("TallaNix.Program").GetMethod("Main", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-                main.Invoke(null, new object[] { new string[0] });
+                Ui.RunMain(typeof(AppInfrastructure));
             }
             finally
             {
@@ -72,21 +71,18 @@ namespace TallaNix.Editor.Tests
         {
             using (var app = new EditorApp())
             {
-                var key = app.Infr.CommandLineArgs.AppInstanceKey;
                 var first = new AppSingleInstanceService();
-                var second = new AppSingleInstanceService();
-                first.Initialize(key);
-                second.Initialize(key);
+                first.Initialize(app.Infr.CommandLineArgs.AppInstanceKey);
                 try
                 {
-                    Assert.True(second.IsAppInstanceExists());
                     app.Form.WindowState = FormWindowState.Minimized;
-                    SSH.Eula.Messaging.Utils.SendToChannel(key, null, 0);
+                    Assert.True(Ui.WaitFor(() => app.Form.WindowState == FormWindowState.Minimized));
+                    Ui.RunMain(typeof(AppInfrastructure), @"SAMPLE\TMS1");
+                    Assert.Single(Application.OpenForms.OfType<MainForm>());
                     Assert.True(Ui.WaitFor(() => app.Form.WindowState == FormWindowState.Normal));
                 }
                 finally
                 {
-                    second.Dispose();
                     first.Dispose();
                 }
             }

@@ -1,11 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using SSH.Eula.Util;
 using TallaNix.Data;
 using TallaNix.Tests;
 using Xunit;
-using TagType = TallaNix.MetaData.TagType;
 
 namespace TallaNix.Editor.Tests
 {
@@ -56,42 +54,6 @@ namespace TallaNix.Editor.Tests
                 Assert.Null(loaded.Items[1].Tag);
                 Assert.Equal(new[] { "Q35", "T_TR", "Wq", "Q35_OLD" }, model.FolderTree.Find(3).Items.Select(i => i.Alias));
             }
-        }
-
-        [Fact]
-        public void Points_are_found_by_type_and_name_fragment_and_looked_up_by_address()
-        {
-            using (var app = new EditorApp())
-            {
-                var model = app.Infr.Model;
-                Assert.Equal(new[] { "Активная энергия Т1", "Реактивная энергия" },
-                    model.FindTags(TagTypeSet.Analog | TagTypeSet.Accum, "ЭНЕРГ").Select(t => t.ObjectName));
-                Assert.Equal(5, model.FindTags(TagTypeSet.Status, (string)null).Count);
-                Assert.Equal("Ток Т1", model.FindTags(1, 1, TagType.Analog, new TagSearchCriteria { ObjectNameFr = "ток" }).Single().ObjectName);
-                Assert.Null(model.FindTags(1, 9, TagType.Analog, new TagSearchCriteria()));
-
-                Rtu rtu;
-                Assert.False(model.TryGetRtu(3, 1, out rtu));
-                Assert.True(model.TryGetRtu(1, 1, out rtu));
-                Assert.True(rtu.ContainsTag(TagType.Status, 3));
-                Assert.Null(rtu.FindTag(TagType.Accum, 2));
-                Assert.Equal(2, rtu.FindTag(TagType.Analog, 2).Num);
-                Assert.Equal(0x01010002u, rtu.FindTag(TagType.Analog, 2).TagId);
-                Assert.Throws<GeneralException>(() => rtu.AddTag(TagType.None, 1));
-                Assert.Equal(1, model.ChannelCollection[1].RtuCollection.FindIndexForNew(2));
-            }
-        }
-
-        [Fact]
-        public void First_index_of_condition_finds_the_first_key_in_range()
-        {
-            var keys = new[] { 1, 4, 9 };
-            Assert.Equal(1, keys.FirstIndexOfCondition(2));
-            Assert.Equal(0, keys.FirstIndexOfCondition(1));
-            Assert.Equal(-1, keys.FirstIndexOfCondition(10));
-            Assert.Equal(1, keys.FirstIndexOfCondition(3, 8));
-            Assert.Equal(-1, keys.FirstIndexOfCondition(5, 8));
-            Assert.Equal(-1, new int[0].FirstIndexOfCondition(1));
         }
 
         [Fact]

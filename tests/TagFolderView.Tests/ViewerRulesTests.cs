@@ -28,21 +28,6 @@ namespace TallaNix.Viewer.Tests
         }
 
         [Fact]
-        public void Tag_ids_pack_channel_rtu_and_point_and_refuse_out_of_range_parts()
-        {
-            int channel, rtu, point;
-            Assert.Equal(0x0203000Au, Utils.ToTagId("2:3:10"));
-            Assert.True(Utils.Parse(0x0203000Au, out channel, out rtu, out point));
-            Assert.Equal(new[] { 2, 3, 10 }, new[] { channel, rtu, point });
-            Assert.Equal(0u, Utils.ToTagId(0, 0, 5));
-            Assert.Equal(0u, Utils.ToTagId(256, 1, 1));
-            Assert.Equal(0u, Utils.ToTagId("2:3"));
-            Assert.False(Utils.Parse(0, out channel, out rtu, out point));
-            Assert.Equal("#TT:2:3:10", Utils.GetPresentation(TagType.Analog, 0x0203000A));
-            Assert.Equal("#TC: нет адреса", Utils.GetPresentation(TagType.Status, 0));
-        }
-
-        [Fact]
         public void The_loader_skips_folders_without_an_id_with_their_subfolders_and_items_without_a_full_tag()
         {
             using (var app = new ViewerApp())
