@@ -12,13 +12,18 @@ namespace ConfManagerResources
             RegistryKey localMachine = Registry.LocalMachine.OpenSubKey("Software", true);
             if (localMachine == null)
                 throw new Exception("Registry.LocalMachine.OpenSubKey(Software) ERROR");
-            RegistryKey key = localMachine.OpenSubKey("InterfaceSSH", true);
-            // An existing InterfaceSSH key is reused. It is only created when absent.
-            if (key == null) key = localMachine.CreateSubKey("InterfaceSSH");
-            if (key == null) throw new Exception("Registry CreateSubKey ERROR");
-            key.SetValue("ServerPath", serverPath);
-            key.Flush();
-            key.Close();
+            using (localMachine)
+            {
+                RegistryKey key = localMachine.OpenSubKey("InterfaceSSH", true);
+                // An existing InterfaceSSH key is reused. It is only created when absent.
+                if (key == null) key = localMachine.CreateSubKey("InterfaceSSH");
+                if (key == null) throw new Exception("Registry CreateSubKey ERROR");
+                using (key)
+                {
+                    key.SetValue("ServerPath", serverPath);
+                    key.Flush();
+                }
+            }
         }
     }
 }

@@ -587,6 +587,7 @@ namespace TallaNix
             if (_disposed)
                 return;
             _disposed = true;
+            System.Windows.Forms.Application.Idle -= OnIdle;
             if (_shortTimer != null)
                 _shortTimer.Dispose();
             Controller controller = FolderTreeController;

@@ -56,6 +56,7 @@ namespace TallaNix
         if (_isMutexOwned)
           _mutex.ReleaseMutex();
 
+        _mutex.Close();
         _mutex = null;
       }
     }

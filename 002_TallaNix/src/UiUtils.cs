@@ -93,8 +93,7 @@ namespace TallaNix
                         value = XmlFns.ChangeType(value, typeof(DateTime), null);
                         break;
                     case UnboundColumnType.Decimal:
-                        // Decimal columns get a double here, not a decimal.
-                        value = XmlFns.ChangeType(value, typeof(double), null);
+                        value = XmlFns.ChangeType(value, typeof(decimal), null);
                         break;
                     case UnboundColumnType.Integer:
                         value = XmlFns.ChangeType(value, typeof(int), null);

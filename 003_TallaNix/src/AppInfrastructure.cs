@@ -692,6 +692,8 @@ namespace TallaNix
 
             SaveUserSettings();
 
+            Application.Idle -= OnIdle;
+
             if (_shortTimer != null)
                 _shortTimer.Dispose();
 

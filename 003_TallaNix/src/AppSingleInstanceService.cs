@@ -39,6 +39,7 @@ namespace TallaNix {
                 // here.
                 if (_isMutexOwned)
                     _mutex.ReleaseMutex();
+                _mutex.Close();
                 _mutex = null;
             }
         }

@@ -81,8 +81,7 @@ namespace TallaNix {
                 case UnboundColumnType.DateTime:
                     return XmlFns.ChangeType(value, typeof(DateTime), null);
                 case UnboundColumnType.Decimal:
-                    // Decimal columns are filled with double, not decimal.
-                    return XmlFns.ChangeType(value, typeof(double), null);
+                    return XmlFns.ChangeType(value, typeof(decimal), null);
                 case UnboundColumnType.Integer:
                     return XmlFns.ChangeType(value, typeof(Int32), null);
                 case UnboundColumnType.String:

@@ -269,6 +269,11 @@ namespace TallaNix.Editor.Tests
                     Assert.False(app.Infr.IsModified);
                     Assert.True(Ui.WaitFor(() => message != null));
                     Assert.Equal("OikConfiguration:SAMPLE:TMS1", message);
+
+                    var tree = app.Infr.Model.FolderTree;
+                    foreach (var folder in tree.TopFolders.ToList()) tree.RemoveFolder(folder);
+                    Ui.Call(app.Folders.View, "saveBarLargeButtonItem_ItemClick", null, null);
+                    Assert.DoesNotContain("<f ", File.ReadAllText(TestServer.FoldersFile(app.Root)));
                 }
             }
             finally

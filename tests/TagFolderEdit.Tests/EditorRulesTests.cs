@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using TallaNix.Data;
 using TallaNix.Tests;
+using TallaNix.UI.Sevices;
 using Xunit;
 
 namespace TallaNix.Editor.Tests
@@ -29,7 +30,22 @@ namespace TallaNix.Editor.Tests
             Assert.Same(b, c.Parent);
             Assert.Equal(new[] { "B", "A" }, tree.TopFolders.Select(f => f.Title));
             Assert.Same(c, Assert.Single(b.Children));
+            Assert.False(tree.TryChangeParent(b, c));
+            Assert.Null(b.Parent);
+            Assert.Same(b, c.Parent);
             Assert.True(infr.IsModified);
+        }
+
+        [Fact]
+        public void A_lagged_action_that_threw_runs_again_on_the_next_order()
+        {
+            int runs = 0;
+            var manager = new LaggedExecutionManager(() => { if (++runs == 1) throw new InvalidOperationException(); });
+            manager.OrderExecution();
+            Assert.True(Ui.WaitFor(() => runs == 1));
+            manager.OrderExecution();
+            Assert.True(Ui.WaitFor(() => runs == 2));
+            manager.Dispose();
         }
 
         [Fact]

@@ -40,8 +40,9 @@ namespace TallaNix.Data {
 		}
 		public bool TryChangeParent(Folder folder, Folder newParent, int newIndex = -1) {
 			// Moving to the current parent is refused here; TryMoveFolder handles reordering
-			// within one parent.
+			// within one parent. Moving under the folder itself or one of its descendants is refused.
 			if (ReferenceEquals(folder.Parent, newParent)) return false;
+			for (Folder p = newParent; p != null; p = p.Parent) if (ReferenceEquals(p, folder)) return false;
 			var oldCollection = folder.Parent != null ? folder.Parent.Children : TopFolders; if (oldCollection == null) return false;
 			oldCollection.Remove(folder);
 			var coll = newParent != null ? newParent.EnsureChildrenCollection() : TopFolders;

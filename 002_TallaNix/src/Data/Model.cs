@@ -45,8 +45,8 @@ namespace TallaNix.Data
                 string tmpFilePath = Path.Combine(_infr.GetReplicaTmsPath(), "conf_folders.xml");
 
                 // The file is written to the local replica first and uploaded only when it was
-                // actually produced. An empty tree leaves both the local and the server copy
-                // unchanged.
+                // actually produced. An empty tree is written and uploaded as an empty file of
+                // folders.
                 bool hasFolders = SerializeFolders(tmpFilePath);
                 Utils.ConsoleWriteLine("Folders done", true);
                 if (hasFolders)
@@ -62,10 +62,6 @@ namespace TallaNix.Data
 
             private bool SerializeFolders(string tmpFilePath)
             {
-                // An empty tree writes nothing and reports false, so Serialize skips the upload.
-                if (_model.FolderTree.TopFolders.Count == 0)
-                    return false;
-
                 XmlWriterSettings settings = new XmlWriterSettings
                 {
                     Indent = true,

@@ -57,7 +57,7 @@ namespace TallaNix.Data
                 return -1;
 
             if ((lastIndex - firstIndex) < 2) 
-                return lastIndex;
+                return lastPointNum > numMax ? -1 : lastIndex;
 
             var midleIndex = firstIndex + Convert.ToInt32((lastIndex - firstIndex) / 2F);
             var midlePointNum = Keys[midleIndex];

@@ -58,11 +58,10 @@ namespace TallaNix.UI.Sevices
             // until it finishes.
             if (lag.TotalMilliseconds > 200 || _stopFlag)
             {
-              // Exceptions from the action are swallowed and end the thread without running it
-              // again.
-              _action();
-
-              _startFlag = false;
+              // Exceptions from the action are swallowed; the flag is cleared all the same, so a
+              // later order starts a new worker.
+              try { _action(); }
+              finally { _startFlag = false; }
               break;
             }
           }

@@ -71,8 +71,8 @@ namespace TallaNix.UI.Sevices
 
             if (delta.TotalMilliseconds > 200 || _stopFlag)
             {
-              _action();
-              _startFlag = false;
+              try { _action(); }
+              finally { _startFlag = false; }
               break;
             }
           }
@@ -82,8 +82,6 @@ namespace TallaNix.UI.Sevices
       { }
       catch (Exception)
       {}
-
-      _startFlag = false;
     }
 
     public void Dispose()
