@@ -237,7 +237,7 @@ namespace TallaNix
       UI.Folders.Tree.View treeView = treeController.View;
       ShowViews (false, treeView, treeController.EnsureFolderViewController().View);
 
-      UpdateTools001();
+      UpdateTools();
 
 
       _listener = new SSH.Eula.Messaging.Listener (_infr.CommandLineArgs.AppInstanceKey);
@@ -298,7 +298,7 @@ namespace TallaNix
 
     #region Tools
 
-    internal void UpdateTools001()
+    internal void UpdateTools()
     {
     }
 

@@ -56,16 +56,16 @@ namespace TallaNix.Data {
                 Wraps.Tmconn.EnumTags(mh, lcid, Wraps.TmObjectType.Channel, out chIds);
                 if (chIds != null)
                     foreach (var chId in chIds) {
-                        var name = Fns.GetChName(lcid, chId);
-                        var chFolder = FolderTree.AddFolder(-1, null, String.Format("Канал {0} {1}", chId, name), rootFolder);
+                        var chName = Fns.GetChName(lcid, chId);
+                        var chFolder = FolderTree.AddFolder(-1, null, String.Format("Канал {0} {1}", chId, chName), rootFolder);
                         short[] rtuIds;
                         // Lists the devices of this channel only; the arguments after chId narrow
                         // the enumeration.
                         Wraps.Tmconn.EnumTags(mh, lcid, Wraps.TmObjectType.Rtu, out rtuIds, chId, 1, 0);
                         if (rtuIds != null)
                             foreach (var rtuId in rtuIds) {
-                                var name2 = Fns.GetRtuName(lcid, chId, rtuId);
-                                var rtuFolder = FolderTree.AddFolder(-1, null, String.Format("КП {0} {1}", rtuId, name2), chFolder);
+                                var rtuName = Fns.GetRtuName(lcid, chId, rtuId);
+                                var rtuFolder = FolderTree.AddFolder(-1, null, String.Format("КП {0} {1}", rtuId, rtuName), chFolder);
                                 short[] tagIds;
                                 // Each device gets its status, analog and accumulator points, in
                                 // that order; a null array means no points of that kind.
@@ -250,7 +250,7 @@ namespace TallaNix.Data {
                     return false;
                 while (reader.MoveToNextAttribute()) {
                     var attrName = reader.Name;
-                    string[] t;
+                    string[] segments;
                     switch (attrName.ToLower()) {
                         case "alias":
                             alias = reader.Value;
@@ -259,13 +259,13 @@ namespace TallaNix.Data {
                             // Format is type:channel:device:point, e.g. "1:3:5:12"; any other
                             // number of parts rejects the item. Non-numeric parts make Convert
                             // throw and stop the load.
-                            t = reader.Value.Trim().Split(':');
-                            if (t.Length != 4)
+                            segments = reader.Value.Trim().Split(':');
+                            if (segments.Length != 4)
                                 return false;
-                            tagType = (TagType)Convert.ToInt32(t[0]);
-                            channelNum = Convert.ToInt32(t[1]);
-                            rtuNum = Convert.ToInt32(t[2]);
-                            pointNum = Convert.ToInt32(t[3]);
+                            tagType = (TagType)Convert.ToInt32(segments[0]);
+                            channelNum = Convert.ToInt32(segments[1]);
+                            rtuNum = Convert.ToInt32(segments[2]);
+                            pointNum = Convert.ToInt32(segments[3]);
                             break;
                     }
                 }

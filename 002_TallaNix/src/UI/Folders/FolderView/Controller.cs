@@ -30,7 +30,7 @@ namespace TallaNix.UI.Folders.FolderView
         /// <summary>
         /// Set after the first BuildColumns call, so the columns are built only once.
         /// </summary>
-        private bool _f1;
+        private bool _columnsBuilt;
 
         public Controller()
         {
@@ -201,8 +201,8 @@ namespace TallaNix.UI.Folders.FolderView
         /// </summary>
         private void BuildColumns()
         {
-            if (_f1) return;
-            _f1 = true;
+            if (_columnsBuilt) return;
+            _columnsBuilt = true;
 
             var grid = _view.gridControl;
             var gridView = (GridView)grid.MainView;
@@ -211,31 +211,31 @@ namespace TallaNix.UI.Folders.FolderView
             // these three columns should show.
             gridView.Columns.Clear();
 
-            GridColumn colFullTagId;
+            GridColumn column;
             PropDescrGridColumnHelper propDescrHelper;
     
-            colFullTagId = gridView.Columns.AddVisible("FullTagId");
-            colFullTagId.OptionsColumn.ReadOnly = true;
-            colFullTagId.Name = "FullTagId";
-            colFullTagId.Caption = "К:КП:Об";
-            colFullTagId.Width = 110;
+            column = gridView.Columns.AddVisible("FullTagId");
+            column.OptionsColumn.ReadOnly = true;
+            column.Name = "FullTagId";
+            column.Caption = "К:КП:Об";
+            column.Width = 110;
 
-            colFullTagId = gridView.Columns.AddVisible("Alias");
-            colFullTagId.OptionsColumn.ReadOnly = false;
-            colFullTagId.Name = "Alias";
-            colFullTagId.Caption = "Alias";
-            colFullTagId.Width = 110;
-            colFullTagId.AppearanceHeader.TextOptions.HAlignment = HorzAlignment.Center;
+            column = gridView.Columns.AddVisible("Alias");
+            column.OptionsColumn.ReadOnly = false;
+            column.Name = "Alias";
+            column.Caption = "Alias";
+            column.Width = 110;
+            column.AppearanceHeader.TextOptions.HAlignment = HorzAlignment.Center;
             // The helper lets CreateMenu offer the copy-down menu for the Alias column.
-            propDescrHelper = new PropDescrGridColumnHelper(this, colFullTagId, typeof(FolderItem), "Alias");
-            colFullTagId.Tag = propDescrHelper;
+            propDescrHelper = new PropDescrGridColumnHelper(this, column, typeof(FolderItem), "Alias");
+            column.Tag = propDescrHelper;
 
-            colFullTagId = gridView.Columns.AddVisible("ObjectName");
-            colFullTagId.OptionsColumn.ReadOnly = true;
-            colFullTagId.Name = "ObjectName";
-            colFullTagId.Caption = "Наименование объекта";
-            colFullTagId.Width = 150;
-            colFullTagId.AppearanceHeader.TextOptions.HAlignment = HorzAlignment.Center;
+            column = gridView.Columns.AddVisible("ObjectName");
+            column.OptionsColumn.ReadOnly = true;
+            column.Name = "ObjectName";
+            column.Caption = "Наименование объекта";
+            column.Width = 150;
+            column.AppearanceHeader.TextOptions.HAlignment = HorzAlignment.Center;
         }
 
         private void gridView_MouseDown(object sender, MouseEventArgs e)

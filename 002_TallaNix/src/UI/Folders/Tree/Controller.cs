@@ -43,7 +43,7 @@ namespace TallaNix.UI.Folders.Tree
         /// Reentrancy guard for OnNodeChangedImpl; a nested call while OnSelect runs returns
         /// without doing anything.
         /// </summary>
-        private bool _fff;
+        private bool _inNodeChanged;
 
         public Controller()
         {
@@ -223,8 +223,8 @@ namespace TallaNix.UI.Folders.Tree
 
         private void OnNodeChangedImpl()
         {
-            if (_fff) return;
-            _fff = true;
+            if (_inNodeChanged) return;
+            _inNodeChanged = true;
 
             try
             {
@@ -237,7 +237,7 @@ namespace TallaNix.UI.Folders.Tree
             }
             finally
             {
-                _fff = false;
+                _inNodeChanged = false;
             }
         }
 

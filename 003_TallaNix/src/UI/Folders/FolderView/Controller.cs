@@ -373,12 +373,12 @@ namespace TallaNix.UI.Folders.FolderView {
 		internal GridColumn UpdateTimeStringColumn;
 		internal GridColumn ChangeTimeStringColumn;
 
-		private bool _f1;
+		private bool _columnsBuilt;
 
 		private void BuildColumns() {
 			// Columns are built only once per controller; later calls return at once.
-			if (_f1) return;
-			_f1 = true;
+			if (_columnsBuilt) return;
+			_columnsBuilt = true;
 
 			var grid = _view.gridControl;
 			var view = (GridView)grid.MainView;

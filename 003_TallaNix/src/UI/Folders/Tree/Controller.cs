@@ -190,8 +190,8 @@ namespace TallaNix.UI.Folders.Tree
 		{
 			// Reentrancy guard. If OnSelect changes the selection again, the nested call is
 			// ignored.
-			if (_fff) return;
-			_fff = true;
+			if (_inNodeChanged) return;
+			_inNodeChanged = true;
 			try
 			{
 				UiNode uiNode = SelectedNode;
@@ -202,10 +202,10 @@ namespace TallaNix.UI.Folders.Tree
 			}
 			finally
 			{
-				_fff = false;
+				_inNodeChanged = false;
 			}
 		}
-		private bool _fff = false;
+		private bool _inNodeChanged = false;
 
 		private void treeView_MouseDown(object sender, MouseEventArgs e)
 		{
