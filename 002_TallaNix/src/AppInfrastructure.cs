@@ -590,9 +590,8 @@ namespace TallaNix
             System.Windows.Forms.Application.Idle -= OnIdle;
             if (_shortTimer != null)
                 _shortTimer.Dispose();
-            Controller controller = FolderTreeController;
-            if (controller != null)
-                controller.Dispose();
+            if (FolderTreeController != null)
+                FolderTreeController.Dispose();
             if (_tagsFormController != null)
                 _tagsFormController.Dispose();
             if (_tmsConnection != null)

@@ -117,8 +117,7 @@ namespace TallaNix
             var items = text.Trim().Split(new[] { ':' });
             // A count other than three parts returns 0, but non-numeric parts throw
             // FormatException from Convert.ToInt32.
-            var id = items.Length.Equals(3) ? ToTagId(Convert.ToInt32(items[0]), Convert.ToInt32(items[1]), Convert.ToInt32(items[2])) : 0;
-            return id;
+            return items.Length.Equals(3) ? ToTagId(Convert.ToInt32(items[0]), Convert.ToInt32(items[1]), Convert.ToInt32(items[2])) : 0;
         }
 
         /// <summary>
@@ -139,13 +138,10 @@ namespace TallaNix
         /// </summary>
         public static bool Parse(Id tagId, out int channelNum, out int rtuNum, out int pointNum)
         {
-            var pnum = (int)(tagId & PointNumMax);
-            var rnum = (int)((tagId >> 16) & 0xFF);
-            var cnum = (int)((tagId >> 24) & 0xFF);
-            pointNum = pnum;
-            rtuNum = rnum;
-            channelNum = cnum;
-            if (pnum == 0 || rnum == 0) return false;
+            pointNum = (int)(tagId & PointNumMax);
+            rtuNum = (int)((tagId >> 16) & RtuNumMax);
+            channelNum = (int)((tagId >> 24) & ChannelNumMax);
+            if (pointNum == 0 || rtuNum == 0) return false;
             return true;
         }
 

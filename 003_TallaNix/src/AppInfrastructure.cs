@@ -700,9 +700,8 @@ namespace TallaNix
             if (_longTimer != null)
                 _longTimer.Dispose();
 
-            var tmp = FolderTreeController;
-            if (tmp != null)
-                tmp.Dispose();
+            if (FolderTreeController != null)
+                FolderTreeController.Dispose();
 
             if (_tmsConnection != null)
                 _tmsConnection.Close();

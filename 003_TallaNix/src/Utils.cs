@@ -124,7 +124,7 @@ namespace TallaNix
         public static uint ToTagId(string text)
         {
             var segs = text.Trim().Split(':');
-            return (uint) (segs.Length.Equals(3) ? ToTagId(Convert.ToInt32(segs[0]), Convert.ToInt32(segs[1]), Convert.ToInt32(segs[2])) : 0);
+            return segs.Length.Equals(3) ? ToTagId(Convert.ToInt32(segs[0]), Convert.ToInt32(segs[1]), Convert.ToInt32(segs[2])) : 0;
         }
 
         public static string FormatTagId(uint tagId)
@@ -140,15 +140,11 @@ namespace TallaNix
         /// </summary>
         public static bool Parse(uint tagId, out int channelNum, out int rtuNum, out int pointNum)
         {
-            var point   = (int)(tagId &  0xFFFF);
-            var rtu     = (int)(tagId >>   16 & 0xFF);
-            var channel = (int)(tagId >>   24 & 0xFF);
+            pointNum    = (int)(tagId &  PointNumMax);
+            rtuNum      = (int)(tagId >>   16 & RtuNumMax);
+            channelNum  = (int)(tagId >>   24 & ChannelNumMax);
 
-            pointNum    = point;
-            rtuNum      = rtu;
-            channelNum  = channel;
-
-            if (point == 0 || rtu == 0)
+            if (pointNum == 0 || rtuNum == 0)
                 return false;
             return true;
         }

@@ -7,8 +7,8 @@ namespace TallaNix.Data {
 		public Dictionary<int,Folder> AllFolders = new Dictionary<int, Folder>();
 		public List<Folder> TopFolders = new List<Folder>();
 		private int _nextId;
-		public FolderTree() { _infr = AppInfrastructure.Instance; _nextId = 500; }
-		public void Clear() { _nextId = 500; AllFolders.Clear(); TopFolders.Clear(); }
+		public FolderTree() { _infr = AppInfrastructure.Instance; _nextId = MetaData.FolderIDs.HeapBeg; }
+		public void Clear() { _nextId = MetaData.FolderIDs.HeapBeg; AllFolders.Clear(); TopFolders.Clear(); }
 
 		/// <summary>
 		/// Ids start at 501 after construction or Clear.
@@ -87,7 +87,7 @@ namespace TallaNix.Data {
 					if (folder.Title != null) { if (folder.Title.IndexOf(findText, StringComparison.OrdinalIgnoreCase) != -1) visible = 1; }
 					if (visible == 0 && folder.Alias != null) { if (folder.Alias.IndexOf(findText, StringComparison.OrdinalIgnoreCase) != -1) visible = 1; }
 					folder.Mark = visible;
-					if (!(visible != 0)) continue;
+					if (visible == 0) continue;
 					// Ancestors become 2 (path to a match); the walk stops at the first ancestor
 					// already marked, since its own ancestors were marked when it was. A parent
 					// visited earlier is first reset by its own test, then set to 2 by a later

@@ -47,9 +47,9 @@ namespace TallaNix.Data
                 // The file is written to the local replica first and uploaded only when it was
                 // actually produced. An empty tree is written and uploaded as an empty file of
                 // folders.
-                bool hasFolders = SerializeFolders(tmpFilePath);
+                bool isWritten = SerializeFolders(tmpFilePath);
                 Utils.ConsoleWriteLine("Folders done", true);
-                if (hasFolders)
+                if (isWritten)
                 {
                     _infr.WriteServerFile(_infr.GetServerRelativeTmsPath("conf_folders.xml"), tmpFilePath, true);
                     Utils.ConsoleWriteLine("Folders -> Server done", true);
@@ -714,8 +714,7 @@ namespace TallaNix.Data
                 {
                     while (statusEnumerator.MoveNext())
                     {
-                        Tag status = statusEnumerator.Current;
-                        yield return status;
+                        yield return statusEnumerator.Current;
                     }
                 }
                 finally
@@ -739,8 +738,7 @@ namespace TallaNix.Data
                 {
                     while (analogEnumerator.MoveNext())
                     {
-                        Tag analog = analogEnumerator.Current;
-                        yield return analog;
+                        yield return analogEnumerator.Current;
                     }
                 }
                 finally
@@ -764,8 +762,7 @@ namespace TallaNix.Data
                 {
                     while (accumEnumerator.MoveNext())
                     {
-                        Tag accum = accumEnumerator.Current;
-                        yield return accum;
+                        yield return accumEnumerator.Current;
                     }
                 }
                 finally

@@ -147,20 +147,17 @@ namespace TallaNix.Data
     #region private CreateTag()
     private Status CreateStatus()
     {
-      Status newTag = new Status(this);
-      return newTag;
+      return new Status(this);
     }
 
     private Analog CreateAnalog()
     {
-      Analog newTag = new Analog(this);
-      return newTag;
+      return new Analog(this);
     }
 
     private Accum CreateAccum()
     {
-      Accum newTag = new Accum(this);
-      return newTag;
+      return new Accum(this);
     }
     #endregion
 

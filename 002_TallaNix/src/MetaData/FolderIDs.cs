@@ -3,7 +3,7 @@ namespace TallaNix.MetaData
     public static class FolderIDs
     {
         /// <summary>
-        /// Folder ID value named HeapBeg.
+        /// Generated folder ids start above this value.
         /// </summary>
         public const int HeapBeg = 500;
     }

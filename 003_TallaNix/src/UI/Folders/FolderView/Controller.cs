@@ -108,7 +108,7 @@ namespace TallaNix.UI.Folders.FolderView {
 			view.OptionsHint.ShowColumnHeaderHints = true;
 
 			view.PopupMenuShowing += gridView_PopupMenuShowing;
-			((BaseView)view).MouseDown += gridView_MouseDown;
+			view.MouseDown += gridView_MouseDown;
 
 			// common layout
 
@@ -235,22 +235,19 @@ namespace TallaNix.UI.Folders.FolderView {
 			// The fast-access arrays are sized from the folder counts and filled by CollectItems
 			// in the same order as the server query returns them, so the counts must match the
 			// tags actually collected or indexing goes out of range.
-			int num = _statusCount;
-			if (num > 0) {
-				_statusItems = new Item[num];
-				_statusTagIdArray = new TAdrTm[num];
+			if (_statusCount > 0) {
+				_statusItems = new Item[_statusCount];
+				_statusTagIdArray = new TAdrTm[_statusCount];
 			}
 
-			num = _analogCount;
-			if (num > 0) {
-				_analogItems = new Item[num];
-				_analogTagIdArray = new TAdrTm[num];
+			if (_analogCount > 0) {
+				_analogItems = new Item[_analogCount];
+				_analogTagIdArray = new TAdrTm[_analogCount];
 			}
 
-			num = _accumCount;
-			if (num > 0) {
-				_accumItems = new Item[num];
-				_accumTagIdArray = new TAdrTm[num];
+			if (_accumCount > 0) {
+				_accumItems = new Item[_accumCount];
+				_accumTagIdArray = new TAdrTm[_accumCount];
 			}
 
 			int statusNum = 0, analogNum = 0, accumNum = 0;
@@ -742,8 +739,7 @@ namespace TallaNix.UI.Folders.FolderView {
 							item.Unit = unit;
 							item.Precision = prec;
 							item.TagValue = val;
-							String s = val.ToString("N" + prec.ToString());
-							item.ValueString = s;
+							item.ValueString = val.ToString("N" + prec.ToString());
 						}
 					}
 
@@ -799,8 +795,7 @@ namespace TallaNix.UI.Folders.FolderView {
 							item.Unit = unit;
 							item.Precision = prec;
 							item.TagValue = val;
-							String s = val.ToString("N" + prec.ToString());
-							item.ValueString = s;
+							item.ValueString = val.ToString("N" + prec.ToString());
 						}
 					}
 
