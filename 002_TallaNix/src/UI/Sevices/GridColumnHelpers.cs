@@ -101,8 +101,7 @@ namespace TallaNix.UI.Sevices
             var innerItem = GetInnerItem(item);
             // Dummy rows get no cell menu, so CreateMenu falls back to a plain grid menu.
             if (innerItem == null) return null;
-            var menu = new CellMenu(this, item, rowHandle, innerItem);
-            return menu;
+            return new CellMenu(this, item, rowHandle, innerItem);
         }
 
         public override bool TryGetSourceValueForCell(object item, out object value)

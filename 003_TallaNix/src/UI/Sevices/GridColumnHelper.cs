@@ -135,8 +135,7 @@ namespace TallaNix.UI.Sevices {
             var innerItem = GetInnerItem(item);
             if (innerItem == null)
                 return null;
-            var result = new CellMenu(this, item, rowHandle, innerItem);
-            return result;
+            return new CellMenu(this, item, rowHandle, innerItem);
         }
 
         public override bool TryGetSourceValueForCell(object item, out object value) {
@@ -159,6 +158,10 @@ namespace TallaNix.UI.Sevices {
         }
 
         protected class CellMenu : GridViewMenu {
+            // Tag values that tell the two menu commands apart in OnMenuItemClick.
+            const int ToInvokeTillEndNotNull = 2;
+            const int ToInvokeTillEndNotNullWithinSelection = 12;
+
             readonly int _rowHandle;
             readonly object _innerItem;
             readonly PropDescrGridColumnHelper _columnHelper;
@@ -180,9 +183,9 @@ namespace TallaNix.UI.Sevices {
                 // The menu item tag chooses the action in OnMenuItemClick: 12 copies into the
                 // selected rows, 2 copies down to the end of the list.
                 if (View.SelectedRowsCount > 1)
-                    Items.Add(CreateMenuItem("Продублировать значение в выделенном множестве", null, 12, true));
+                    Items.Add(CreateMenuItem("Продублировать значение в выделенном множестве", null, ToInvokeTillEndNotNullWithinSelection, true));
                 else
-                    Items.Add(CreateMenuItem("Продублировать значение до конца списка", null, 2, true));
+                    Items.Add(CreateMenuItem("Продублировать значение до конца списка", null, ToInvokeTillEndNotNull, true));
             }
 
             protected override void OnMenuItemClick(object sender, EventArgs e) {
@@ -197,7 +200,7 @@ namespace TallaNix.UI.Sevices {
                 if (tag == null)
                     return;
                 switch ((int)tag) {
-                    case 2:
+                    case ToInvokeTillEndNotNull:
                         // Negative handles are group or special rows, which have no data object to
                         // copy from.
                         if (_rowHandle < 0)
@@ -212,7 +215,7 @@ namespace TallaNix.UI.Sevices {
                         // The form is refreshed once after all writes instead of after each row.
                         _columnHelper.Form.ResetForm();
                         break;
-                    case 12:
+                    case ToInvokeTillEndNotNullWithinSelection:
                         var selectedValue = _propertyDescriptor.GetValue(_innerItem);
                         if (selectedValue == null)
                             return;

@@ -85,7 +85,7 @@ namespace TallaNix.UI.Folders.FolderView
       // repaint.
       get
       {
-        var dt = (DateTime)RemoteTime;
+        var dt = RemoteTime;
         return dt.Ticks == 0 ? null : dt.ToString(_infr.UserSettings.MainGridSettings.TimeFormat);
       }
     }
@@ -94,7 +94,7 @@ namespace TallaNix.UI.Folders.FolderView
     {
       get
       {
-        var dt = (DateTime) LocalTime;
+        var dt = LocalTime;
         return dt.Ticks == 0 ? null : dt.ToString(_infr.UserSettings.MainGridSettings.TimeFormat);
       }
     }

@@ -26,7 +26,7 @@ namespace TallaNix.UI.Folders.Tree
             TreeListNodeEx parentNativeNode = parentNodeProxy?.NativeNode;
             // Column 0 holds the title and column 1 the alias; TreeListNodeEx.Info later writes
             // column 1.
-            var nodeNative = (TreeListNodeEx)AppendNode(new object[] { nodeProxy.GetTitle(), nodeProxy.GetAlias() }, (TreeListNode)parentNativeNode);
+            var nodeNative = (TreeListNodeEx)AppendNode(new object[] { nodeProxy.GetTitle(), nodeProxy.GetAlias() }, parentNativeNode);
 
             // -1 means append at the end.
             if (nodeIndex != -1)
