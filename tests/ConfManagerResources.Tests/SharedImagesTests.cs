@@ -9,7 +9,7 @@ namespace ConfManagerResources.Tests
     public class SharedImagesTests
     {
         [Fact]
-        public void L1_images_are_found_by_index_and_by_key_and_unknown_ones_give_null()
+        public void Images_are_found_by_index_and_by_key_and_unknown_ones_give_null()
         {
             var images = SharedImageCollectionComponent.Instance;
             Assert.Equal(new Size(24, 24), images.TryGetImage(0).Size);
@@ -24,7 +24,7 @@ namespace ConfManagerResources.Tests
         }
 
         [Fact]
-        public void L1_every_image_collection_view_shows_the_same_images()
+        public void Every_image_collection_view_shows_the_same_images()
         {
             using (var container = new Container())
             {
@@ -37,7 +37,7 @@ namespace ConfManagerResources.Tests
         }
 
         [Fact]
-        public void L2_the_server_path_is_written_under_InterfaceSSH()
+        public void The_server_path_is_written_under_InterfaceSSH()
         {
             AppUtils.Xx(@"\\server\share");
             using (var key = Registry.LocalMachine.OpenSubKey(@"Software\InterfaceSSH"))

@@ -46,7 +46,7 @@ namespace TallaNix.Editor.Tests
         }
 
         [Fact]
-        public void E1_a_bad_command_line_prints_the_help_and_says_so()
+        public void A_bad_command_line_prints_the_help_and_says_so()
         {
             var console = new StringWriter();
             var stdout = Console.Out;
@@ -67,7 +67,7 @@ namespace TallaNix.Editor.Tests
         }
 
         [Fact]
-        public void E2_a_second_start_finds_the_first_and_brings_its_window_to_the_front()
+        public void A_second_start_finds_the_first_and_brings_its_window_to_the_front()
         {
             using (var app = new EditorApp())
             {
@@ -89,7 +89,7 @@ namespace TallaNix.Editor.Tests
         }
 
         [Fact]
-        public void E3_the_edit_lock_is_taken_and_released_or_its_holders_are_listed()
+        public void The_edit_lock_is_taken_and_released_or_its_holders_are_listed()
         {
             string grabs = null;
             using (var app = new EditorApp(root => grabs = Path.Combine(root, "SAMPLE", "grabs.txt")))
@@ -111,7 +111,7 @@ namespace TallaNix.Editor.Tests
         }
 
         [Fact]
-        public void E4_points_and_folders_load_with_items_resolved_or_keeping_their_alias()
+        public void Points_and_folders_load_with_items_resolved_or_keeping_their_alias()
         {
             using (var app = new EditorApp())
             {
@@ -130,7 +130,7 @@ namespace TallaNix.Editor.Tests
         }
 
         [Fact]
-        public void E5_folders_are_added_renamed_deleted_and_moved()
+        public void Folders_are_added_renamed_deleted_and_moved()
         {
             using (var app = new EditorApp())
             {
@@ -177,7 +177,7 @@ namespace TallaNix.Editor.Tests
         }
 
         [Fact]
-        public void E6_rows_are_deleted_and_aliases_copied_down_or_into_the_selection()
+        public void Rows_are_deleted_and_aliases_copied_down_or_into_the_selection()
         {
             using (var app = new EditorApp())
             {
@@ -207,7 +207,7 @@ namespace TallaNix.Editor.Tests
         }
 
         [Fact]
-        public void E7_points_found_in_the_tags_form_are_dropped_onto_the_folder_grid()
+        public void Points_found_in_the_tags_form_are_dropped_onto_the_folder_grid()
         {
             using (var app = new EditorApp())
             {
@@ -237,7 +237,7 @@ namespace TallaNix.Editor.Tests
         }
 
         [Fact]
-        public void E8_stru_imports_the_structure_branch_first()
+        public void Stru_imports_the_structure_branch_first()
         {
             using (var app = new EditorApp(null, @"SAMPLE\TMS1", "/stru"))
             {
@@ -253,7 +253,7 @@ namespace TallaNix.Editor.Tests
         }
 
         [Fact]
-        public void E9_save_uploads_conf_folders_and_tells_the_oik()
+        public void Save_uploads_conf_folders_and_tells_the_oik()
         {
             var listener = new SSH.Eula.Messaging.Listener(AppInfrastructure.OutMessageChannelName);
             string message = null;
@@ -283,7 +283,7 @@ namespace TallaNix.Editor.Tests
         }
 
         [Fact]
-        public void E10_reload_shows_a_wait_layout_then_the_folders_from_the_server()
+        public void Reload_shows_a_wait_layout_then_the_folders_from_the_server()
         {
             using (var app = new EditorApp())
             {
@@ -309,7 +309,7 @@ namespace TallaNix.Editor.Tests
         }
 
         [Fact]
-        public void E11_closing_with_unsaved_changes_asks_whether_to_save()
+        public void Closing_with_unsaved_changes_asks_whether_to_save()
         {
             using (var app = new EditorApp())
             {

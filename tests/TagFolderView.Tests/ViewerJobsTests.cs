@@ -13,7 +13,7 @@ namespace TallaNix.Viewer.Tests
     public class ViewerJobsTests
     {
         [Fact]
-        public void V1_a_bad_command_line_prints_the_help_and_says_so()
+        public void A_bad_command_line_prints_the_help_and_says_so()
         {
             var console = new StringWriter();
             var stdout = Console.Out;
@@ -33,7 +33,7 @@ namespace TallaNix.Viewer.Tests
         }
 
         [Fact]
-        public void V2_a_second_start_finds_the_first_and_brings_its_window_to_the_front()
+        public void A_second_start_finds_the_first_and_brings_its_window_to_the_front()
         {
             using (var app = new ViewerApp())
             {
@@ -55,7 +55,7 @@ namespace TallaNix.Viewer.Tests
         }
 
         [Fact]
-        public void V3_no_connection_gives_the_connection_error()
+        public void No_connection_gives_the_connection_error()
         {
             TestServer.Prepare();
             var infr = new AppInfrastructure();
@@ -64,7 +64,7 @@ namespace TallaNix.Viewer.Tests
         }
 
         [Fact]
-        public void V3_the_tree_shows_the_folders_with_counts_that_only_the_support_profile_sees()
+        public void The_tree_shows_the_folders_with_counts_that_only_the_support_profile_sees()
         {
             using (var app = new ViewerApp())
             {
@@ -82,7 +82,7 @@ namespace TallaNix.Viewer.Tests
         }
 
         [Fact]
-        public void V3_conf_folders_is_copied_only_when_the_server_time_differs()
+        public void Conf_folders_is_copied_only_when_the_server_time_differs()
         {
             using (var app = new ViewerApp())
             {
@@ -107,7 +107,7 @@ namespace TallaNix.Viewer.Tests
         }
 
         [Fact]
-        public void V4_stru_builds_a_first_branch_of_channels_and_rtus_with_their_points()
+        public void Stru_builds_a_first_branch_of_channels_and_rtus_with_their_points()
         {
             using (var app = new ViewerApp(@"SAMPLE\TMS1", "/stru"))
             {
@@ -123,7 +123,7 @@ namespace TallaNix.Viewer.Tests
         }
 
         [Fact]
-        public void V5_a_selected_folder_shows_polled_values_that_follow_the_server()
+        public void A_selected_folder_shows_polled_values_that_follow_the_server()
         {
             using (var app = new ViewerApp())
             {
@@ -146,7 +146,7 @@ namespace TallaNix.Viewer.Tests
         }
 
         [Fact]
-        public void V5_subfolders_are_included_on_request_but_not_past_99000_items()
+        public void Subfolders_are_included_on_request_but_not_past_99000_items()
         {
             using (var app = new ViewerApp())
             {
@@ -166,7 +166,7 @@ namespace TallaNix.Viewer.Tests
         }
 
         [Fact]
-        public void V6_settings_apply_to_grid_and_tree_at_once_and_are_kept_at_exit()
+        public void Settings_apply_to_grid_and_tree_at_once_and_are_kept_at_exit()
         {
             using (var app = new ViewerApp())
             {
@@ -198,7 +198,7 @@ namespace TallaNix.Viewer.Tests
         }
 
         [Fact]
-        public void V7_export_puts_the_chosen_columns_on_the_clipboard()
+        public void Export_puts_the_chosen_columns_on_the_clipboard()
         {
             using (var app = new ViewerApp())
             {
@@ -220,7 +220,7 @@ namespace TallaNix.Viewer.Tests
         }
 
         [Fact]
-        public void V8_the_column_header_menu_has_no_best_fit_entry()
+        public void The_column_header_menu_has_no_best_fit_entry()
         {
             using (var app = new ViewerApp())
             {
@@ -233,7 +233,7 @@ namespace TallaNix.Viewer.Tests
         }
 
         [Fact]
-        public void V9_the_find_box_marks_matching_folders_and_their_parents()
+        public void The_find_box_marks_matching_folders_and_their_parents()
         {
             using (var app = new ViewerApp())
             {
