@@ -22,10 +22,10 @@ namespace TallaNix.Forms
     /// Returns true only when the user confirms with OK. The form is disposed before the method
     /// returns.
     /// </summary>
-    public static bool Execute(Folder model)
+    public static bool Execute(Folder folder)
     {
       using (FolderPropsForm form = new FolderPropsForm())
-        return form.ExecuteCore(model);
+        return form.ExecuteCore(folder);
     }
 
     private FolderPropsForm()
