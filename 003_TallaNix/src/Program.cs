@@ -32,7 +32,7 @@ namespace TallaNix
 				// Another copy already serves this server, so it is signalled on the key's channel
 				// and this process exits without showing a form.
 				if (appInstanceService.IsAppInstanceExists()) {
-					SSH.Eula.Messaging.Utils.SendToChannel(appOptions.AppInstanceKey, (string)null, 0);
+					SSH.Eula.Messaging.Utils.SendToChannel(appOptions.AppInstanceKey, null, 0);
 					return;
 				}
 
